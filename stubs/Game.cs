@@ -168,7 +168,7 @@ public class Body : MonoBehaviour
 
 public class WorldGeneration : MonoBehaviour
 {
-    public enum OverrideSceneType { None, Tutorial, Boss }
+    public enum OverrideSceneType { None, Tutorial }
     public static WorldGeneration world;
     public int biomeDepth;
     public OverrideSceneType biomeOverride;
