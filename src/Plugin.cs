@@ -12,7 +12,7 @@ using HarmonyLib;
 using UnityEngine;
 namespace HatsHatsHats
 {
-    [BepInPlugin("hatshatshats", "Hats Hats Hats", "1.0.2")]
+    [BepInPlugin("hatshatshats", "Hats Hats Hats", Version)]
     public class Plugin : BaseUnityPlugin
     {
         public const string Version = "1.0.2";
