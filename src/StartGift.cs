@@ -48,7 +48,7 @@ namespace HatsHatsHats
                 var body = PlayerCamera.main == null ? null : PlayerCamera.main.body;
                 if (body == null) return;
 
-                var go = Utils.Create("holidayhat", body.transform.position, 0f);
+                var go = Utils.Create(Hats.Santa, body.transform.position, 0f);
                 var it = go == null ? null : go.GetComponent<Item>();
                 if (it == null) return;
 
