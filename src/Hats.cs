@@ -298,8 +298,8 @@ namespace HatsHatsHats
             // An existing swap component is reused, but its lists are replaced: the normal sprite
             // first, the Milky one second, and no custom scales.
             if (swap == null) swap = b.AddComponent<WearableSpriteSwap>();
-            swap.sprites = new System.Collections.Generic.List<Sprite> { d.Main, d.Milky };
-            swap.customScale = new System.Collections.Generic.List<float>();
+            swap.sprites = new List<Sprite> { d.Main, d.Milky };
+            swap.customScale = new List<float>();
 
             var box = b.GetComponent<BoxCollider2D>();
             if (box != null)
