@@ -30,7 +30,7 @@ namespace HatsHatsHats
             ConeInLoot = Config.Bind("Traffic Cone", "FindAndBuy", true,
                 "Traffic cone hats can turn up in loot around the layers and in trader stock.");
 
-            Reskin.Bind(Config, /*ex*/ 2f, /*ey*/ 0f, /*mx*/ 0f, /*my*/ 1f, /*dx*/ -1f, /*dy*/ 2f, "hats");
+            Reskin.Bind(Config, ex: 2f, ey: 0f, mx: 0f, my: 1f, dx: -1f, dy: 2f, what: "hats");
 
             // From here on, a hat id passed to Resources.Load is answered with a built hat object
             // instead of finding nothing.
